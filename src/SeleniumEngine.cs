@@ -478,8 +478,8 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
         /// <returns></returns>
         public static IEnumerable<string> Split(string input, char separator, char escapeCharacter)
         {
-            // A piece ending in the escape character loses that character and is joined to the
-            // piece after it instead of being yielded alone. A trailing separator gives an empty
+            // A piece ending in the escape character loses that character and is joined, with the
+            // separator it escaped, to the piece after it instead of being yielded alone. A trailing separator gives an empty
             // last item, e.g. "open|/home|" yields "open", "/home" and "".
             string[] rawString = input.Split(separator);
 
@@ -493,7 +493,7 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
                     if (builder == null)
                         builder = new StringBuilder();
 
-                    builder.Append(oneString, 0, oneString.Length - 1);
+                    builder.Append(oneString, 0, oneString.Length - 1).Append(separator);
                     continue;
                 }
 
@@ -509,9 +509,9 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
             }
 
             // If the last piece ends in the escape character, what has been gathered is still
-            // yielded.
+            // yielded, without a separator after it.
             if (builder != null)
-                yield return builder.ToString();
+                yield return builder.ToString(0, builder.Length - 1);
         }
         #endregion
     }
