@@ -112,13 +112,8 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
                 entity.ReadChar();
                 if (entity.Lastchar == '-')
                 {
-                    entity.ReadChar();
-                    entity.ReadChar();
-                    string comment = ScanTo("-->", "comment");
-                    if (current is XmlElement)
-                    {
-                        current.AppendChild(doc.CreateComment(comment));
-                    }
+                    // Comments are read past; the script needs none of them
+                    ScanTo("-->", "comment");
                 }
                 else if (entity.Lastchar == '[')
                 {
