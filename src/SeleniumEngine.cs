@@ -178,7 +178,7 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
                         System.Xml.XmlDocument htmlDoc = new XmlDocument();
                         htmlDoc.PreserveWhitespace = false;
                         htmlDoc.XmlResolver = null;
-                        htmlDoc.Load(sgmlReader);
+                        using (sr) htmlDoc.Load(sgmlReader);
 
                         //Need to strip any namespace or we get an issue due to some non-valid xml characters being present
                         if (htmlDoc.DocumentElement.NamespaceURI.Length > 0)

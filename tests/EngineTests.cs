@@ -51,6 +51,8 @@ namespace Tests
             }
             finally
             {
+                // The engine must have closed the script: an exclusive open fails while it is held.
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                 File.Delete(file);
             }
         }
