@@ -8,7 +8,7 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
     /// </summary>
     public class Entity
     {
-        public const char EOF = (char)65535;
+        public const char EOF = char.MaxValue;
 
         private TextReader stm;
 

@@ -175,7 +175,7 @@ namespace Branonor.RemoteLaunch.Engines.Selenium1
                         // pull in external resources.
                         sgmlReader.ResolveDtds = false;
 
-                        System.Xml.XmlDocument htmlDoc = new XmlDocument();
+                        XmlDocument htmlDoc = new XmlDocument();
                         htmlDoc.PreserveWhitespace = false;
                         htmlDoc.XmlResolver = null;
                         using (sr) htmlDoc.Load(sgmlReader);
